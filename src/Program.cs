@@ -90,7 +90,7 @@ namespace ConsoleApplication1
             File.WriteAllText("interfacelift图片批量下载任务.downlist", stb.ToString());
             Console.WriteLine("迅雷下载任务文件已经保存在程序目录下,请启动迅雷进行下载!");
             // Opens the file with whatever program is associated with the .downlist extension.
-            Process.Start("interfacelift图片批量下载任务.downlist");
+            Process.Start(new ProcessStartInfo("interfacelift图片批量下载任务.downlist") { UseShellExecute = true });
             Console.ReadKey();
         }
 
