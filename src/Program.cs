@@ -109,8 +109,8 @@ namespace ConsoleApplication1
             request.ContentType = "application/x-www-form-urlencoded";
             request.AutomaticDecompression = DecompressionMethods.GZip;
             // Throws on timeout or a non-success status, since nothing here catches it.
-            HttpWebResponse webResponse = (HttpWebResponse)request.GetResponse();
-            StreamReader sr = new StreamReader(webResponse.GetResponseStream());
+            using HttpWebResponse webResponse = (HttpWebResponse)request.GetResponse();
+            using StreamReader sr = new StreamReader(webResponse.GetResponseStream());
             string html = sr.ReadToEnd();
             Console.WriteLine(fileName + " 开始解析,共有 " + html.Length + "B");
             // Removing carriage returns first lets a plain split on newline handle both CRLF and
