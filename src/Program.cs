@@ -105,7 +105,7 @@ namespace ConsoleApplication1
             request.KeepAlive = true;
             request.Timeout = 60000;
             request.Credentials = CredentialCache.DefaultCredentials;
-            request.Method = "POST";
+            request.Method = "GET";
             request.ContentType = "application/x-www-form-urlencoded";
             request.AutomaticDecompression = DecompressionMethods.GZip;
             // Throws on timeout or a non-success status, since nothing here catches it.

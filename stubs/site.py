@@ -1,5 +1,5 @@
 # Stand-in for the wallpaper site, reached by the program as its HTTP proxy (http_proxy=http://127.0.0.1:PORT).
-# It answers a POST of a listing page, /wallpaper/downloads/date/widescreen/<W>x<H>/index<N>.html, from the
+# It answers a GET of a listing page, /wallpaper/downloads/date/widescreen/<W>x<H>/index<N>.html, from the
 # small catalogue below, newest first and a few to a page; any other path, or a page past the last, is a 404.
 import re
 import sys
@@ -18,8 +18,7 @@ LISTING = re.compile(r"/wallpaper/downloads/date/widescreen/(\d+x\d+)/index(\d+)
 
 
 class Handler(BaseHTTPRequestHandler):
-    def do_POST(self):
-        self.rfile.read(int(self.headers.get("Content-Length") or 0))
+    def do_GET(self):
         match = LISTING.fullmatch(urlsplit(self.path).path)
         first = (int(match.group(2)) - 1) * PER_PAGE if match else -1
         if first < 0 or first >= len(CATALOGUE):
