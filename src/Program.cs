@@ -77,7 +77,7 @@ namespace ConsoleApplication1
             {
                 // Pages are fetched one after another from index1.html up to the given count, and
                 // one failed request ends the program before the file is written.
-                ArrayList strList = GetPicUrls(pixel, ("index" + i + ".html"));
+                ArrayList strList = GetPicUrls(pixel, "index" + i + ".html");
 
                 foreach (var item in strList)
                 {
@@ -96,7 +96,6 @@ namespace ConsoleApplication1
 
         private static ArrayList GetPicUrls(string pixel, string fileName)
         {
-            ArrayList picList;
             Console.WriteLine(fileName + " 开始加载...");
             string URL = "http://interfacelift.com/wallpaper/downloads/date/widescreen/" + pixel + "/" + fileName;
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(URL);
@@ -117,7 +116,7 @@ namespace ConsoleApplication1
             // LF pages.
             html = html.Replace("\r", "");
             string[] strArray = html.Split('\n');
-            picList = new ArrayList();
+            ArrayList picList = new ArrayList();
             foreach (string item in strArray)
             {
                 // Lines are matched by their exact trailing markup, so any change in the page's
